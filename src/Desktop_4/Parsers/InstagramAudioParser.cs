@@ -47,7 +47,7 @@ namespace Parser.Parsers
 
         public override ParseResult ParseUrl(ParseConfig parseConfig)
         {
-            if (InstagramParser.Blocked)
+            if (InstagramAudioParser.Blocked)
             {
                 return new VideoParseResult(null, null, null, GetSource(), "", 0, "",
                     "", AuthenticationNeededReason.INSTAGRAM_BLOCKED, parseConfig.Url, "", "");
@@ -109,7 +109,7 @@ namespace Parser.Parsers
             var AUDIO_URL = "https://i.instagram.com/api/v1/clips/music/";
             string csrf_token;
             var foundToken = InstagramParser.FindCsrfToken(parseConfig.PageContent, out csrf_token);
-            if (foundToken)
+            if (!foundToken)
             {
                 return new VideoParseResult(null, null, null, GetSource(), "", 0, "",
                     "", AuthenticationNeededReason.INSTAGRAM_LOGIN, parseConfig.Url, "", "");

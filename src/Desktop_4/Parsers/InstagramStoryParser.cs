@@ -65,7 +65,7 @@ namespace Parser.Parsers
 
         public override ParseResult ParseUrl(ParseConfig parseConfig)
         {
-            if (InstagramParser.Blocked)
+            if (InstagramAudioParser.Blocked)
             {
                 return new PlaylistParserResult(null, null, GetSource(), "", AuthenticationNeededReason.INSTAGRAM_BLOCKED, parseConfig.Url, true, "", false);
             }

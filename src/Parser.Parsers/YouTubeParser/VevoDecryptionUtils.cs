@@ -232,6 +232,23 @@ namespace Parser.Parsers.YouTubeParser
             }
         }
 
+        private static string getAllUpToClosingBrace(string source, string open, string close)
+        {
+            int depth = 0;
+            for (int i = source.IndexOf(open); i >= 0 && i < source.Length; i++)
+            {
+                if (string.CompareOrdinal(source, i, open, 0, open.Length) == 0)
+                {
+                    depth++;
+                }
+                else if (string.CompareOrdinal(source, i, close, 0, close.Length) == 0 && --depth == 0)
+                {
+                    return source.Substring(0, i + close.Length);
+                }
+            }
+            return source;
+        }
+
         private static string getRightMethodName(List<string> orgFunctionList)
         {
             //First see if any of the found ones are valid by themselves

@@ -1,0 +1,12 @@
+namespace AuthenticationManager
+{
+    public enum AuthenticationNeededReason
+    {
+        None,
+        NoNeed = None,
+        NONE = None,
+        PrivateLink,
+        INSTAGRAM_BLOCKED,
+        INSTAGRAM_LOGIN
+    }
+}

@@ -1,0 +1,8 @@
+namespace AuthenticationManager
+{
+    public enum LoginStatus
+    {
+        LoggedIn,
+        NotLoggedIn
+    }
+}

@@ -1,0 +1,8 @@
+namespace Parser.Parsers.Base
+{
+    public enum MediaType
+    {
+        Video,
+        Photo
+    }
+}

@@ -1,0 +1,6 @@
+namespace Parser.Tasks
+{
+    public class TasksManager
+    {
+    }
+}

@@ -1,0 +1,4 @@
+using Xunit;
+
+// The parsers share static settings (ParserBase.Online, the configurations, InstagramAudioParser.Blocked).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
