@@ -18,9 +18,14 @@ namespace Parser.Tests
             return Path.Combine(dir.FullName, "stubs", "sites");
         }
 
-        public static T Parse<T>(string url) where T : ParseResult
+        public static void Start()
         {
             SiteServer.Serve(Folder());
+        }
+
+        public static T Parse<T>(string url) where T : ParseResult
+        {
+            Start();
             return (T)Program.FindParser(url).ParseUrl(new ParseConfig(url, null));
         }
     }
