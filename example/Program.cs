@@ -1,8 +1,11 @@
 using AuthenticationManager;
+using Configuration;
 using Parser.Parsers;
 using Parser.Parsers.Base;
 using Parser.Parsers.YouTubeParser;
 using Parser.Parsers.YouTubeSearch;
+using Parser.Tasks;
+using Parser.Tasks.Config;
 using Stubs.Sites;
 using System;
 using System.Collections.Generic;
@@ -50,7 +53,7 @@ namespace Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Example URL");
+                Console.WriteLine("usage: Example URL [FOLDER [FORMAT [QUALITY]]]");
                 return 1;
             }
             string sites = Environment.GetEnvironmentVariable("SITES");
@@ -63,6 +66,13 @@ namespace Example
             {
                 Console.WriteLine("No parser supports " + args[0]);
                 return 1;
+            }
+            if (args.Length > 1)
+            {
+                string format = args.Length > 2 ? args[2] : "mp4";
+                VideoQuality quality = args.Length > 3 ? Enum.Parse<VideoQuality>("Q" + args[3]) : VideoQuality.Q720;
+                Console.WriteLine(new VideoTask(parser, new VideoTaskConfig(args[1], format, quality), args[0], new TasksManager()).Download() ?? "No link fits");
+                return 0;
             }
             ParseResult result = parser.ParseUrl(new ParseConfig(args[0], null));
             Console.WriteLine("Title: " + result.Title);
