@@ -14,8 +14,8 @@ namespace Parser.Tests
     {
         private class ObservedYouTubeParser : YouTubeParser
         {
-            public long FileSize;
-            public long BytesPerRequest;
+            public long FileSize { get; private set; }
+            public long BytesPerRequest { get; private set; }
 
             public ObservedYouTubeParser() : base(null)
             {

@@ -15,7 +15,7 @@ namespace Parser.Tests
     {
         private class CountingSearchParser : YouTubeSearchResultParser
         {
-            public int Calls;
+            public int Calls { get; private set; }
 
             public CountingSearchParser(AuthenticatorBase authenticator)
                 : base(authenticator, new YouTubeParser(authenticator), new YoutubePlaylistParser(authenticator))
