@@ -4,7 +4,7 @@ using System.Net;
 
 namespace Stubs.Sites
 {
-    public class LocalRequestCreator : IWebRequestCreate
+    internal class LocalRequestCreator : IWebRequestCreate
     {
         private int m_Port;
 
