@@ -24,10 +24,6 @@ namespace Example
             {
                 return new ConversionParser();
             }
-            if (!Uri.IsWellFormedUriString(url, UriKind.Absolute))
-            {
-                return new DownloadByNameParser(authenticator, youTubeParser);
-            }
             List<ParserBase> parsers = new List<ParserBase>
             {
                 new YouTubeShare(authenticator, youTubeParser),
@@ -46,7 +42,12 @@ namespace Example
                 new InstagramAudioParser(authenticator),
                 new InstagramStoryParser(authenticator, false)
             };
-            return parsers.Find(p => p.IsUrlSupported(url));
+            ParserBase parser = parsers.Find(p => p.IsUrlSupported(url));
+            if (parser == null && !Uri.IsWellFormedUriString(url, UriKind.Absolute))
+            {
+                return new DownloadByNameParser(authenticator, youTubeParser);
+            }
+            return parser;
         }
 
         public static int Main(string[] args)

@@ -93,6 +93,9 @@ namespace Parser.Tests
 
             Assert.Equal(Path.Combine(dir, "rt-Nice Clip.mp4"), path);
             Assert.Equal(File.ReadAllBytes(Path.Combine(Sites.Folder(), "media.redtube.com", "v_480.mp4")), File.ReadAllBytes(path));
+
+            string removed = "https://www.break.com/video/some-removed-page";
+            Assert.Null(new VideoTask(Program.FindParser(removed), new VideoTaskConfig(dir, "mp4", VideoQuality.Q480), removed, new TasksManager()).Download());
         }
 
         [Fact]

@@ -25,9 +25,10 @@ namespace Parser.Tests
         [Fact]
         public void FacebookPrivateVideoGivesEveryLinkWithItsHeightAndTheTitle()
         {
-            VideoParseResult result = (VideoParseResult)new FacebookPrivateVideoOnlineParser(null).ParseUrl(new ParseConfig(FacebookUrl, null));
+            VideoParseResult result = Sites.Parse<VideoParseResult>(FacebookUrl);
 
             Assert.Equal("Holiday", result.Title);
+            Assert.Equal("FacebookPrivateOnline", result.Source);
             Assert.Equal(new[] { "https://video.example/360.mp4", "https://video.example/720.mp4" }, result.VideoLinks.ConvertAll(l => l.Url[0]));
             Assert.Equal(new[] { 360, 720 }, result.VideoLinks.ConvertAll(l => l.FormatInfo.Height));
         }

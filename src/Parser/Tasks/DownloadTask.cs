@@ -58,6 +58,10 @@ namespace Parser.Tasks
 
         public string Download()
         {
+            if (VidParseResult == null || VidParseResult.VideoLinks == null)
+            {
+                return null;
+            }
             VideoLink link = FindBestVideoLinkAccordingToConfiguration();
             if (link == null)
             {
