@@ -156,7 +156,7 @@ namespace Parser.Tests
         }
 
         [Fact]
-        public void InstagramHighlightGivesThePhotosEntryAndTheVideos()
+        public void InstagramHighlightGivesThePhotosEntryAndTheVideosAndAStoryWithoutQueryAsksForLogin()
         {
             PlaylistParserResult result = Sites.Parse<PlaylistParserResult>("https://www.instagram.com/stories/highlights/17900/");
 
@@ -166,6 +166,8 @@ namespace Parser.Tests
                 "travellers story (photos) travellers story (photos)|(@@)|https://scontent.cdninstagram.com/p1_1080.jpg|(@*@)|travellers story",
                 "travellers story https://scontent.cdninstagram.com/v1_960.mp4|(*)|travellers story"
             }, Entries(result));
+
+            Assert.Equal(AuthenticationNeededReason.INSTAGRAM_LOGIN, Sites.Parse<PlaylistParserResult>("https://www.instagram.com/stories/someone/").AuthenticationNeededReason);
         }
     }
 }

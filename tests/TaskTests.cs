@@ -44,7 +44,7 @@ namespace Parser.Tests
         }
 
         [Fact]
-        public void LocalAviAskedAsMp4IsPickedForConversionUnlessConversionIsOff()
+        public void LocalAviAskedAsMp4IsPickedForConversionUnlessConversionIsOffAndAFileWithoutExtensionKeepsItsName()
         {
             string file = Path.Combine(Path.GetTempPath(), "clip.avi");
             VideoTaskConfig config = new VideoTaskConfig("dir", "mp4", VideoQuality.Q480);
@@ -55,6 +55,7 @@ namespace Parser.Tests
             Assert.Equal("file:" + file, link.Url[0]);
             Assert.True(task.ConversionNeeded);
             Assert.Equal("-i \"in.avi\" -y \"out.mp4\"", task.GetConversionParams("in.avi", "out.mp4"));
+            Assert.Equal("clip", new ConversionParser().ParseUrl(new ParseConfig("clip", null)).Title);
 
             ConfigurationManager.Instance.NeverConvertVideo = true;
             try

@@ -54,10 +54,13 @@ namespace Parser.Tests
         {
             AssertIsTheCatsVideo(Sites.Parse<VideoParseResult>("https://www.youtube.com/watch?v=abcDEF12345"));
             AssertIsTheCatsVideo(Sites.Parse<VideoParseResult>("https://youtu.be/abcDEF12345"));
+
+            VideoParseResult declared = Sites.Parse<VideoParseResult>("https://www.youtube.com/watch?v=declared001");
+            Assert.EndsWith("itag=137&sig=HGFEDCBA", declared.VideoLinks[0].Url[0]);
         }
 
         [Fact]
-        public void FallbackHostGivesTheStepsWhenTheLibraryIsNewerThanTheFallback()
+        public void FallbackHostGivesTheStepsWhenTheLibraryIsNewerThanTheFallbackOrThePlayerHasNoSignatureFunction()
         {
             GlobalConfiguration.Instance.Fallback = "0.1";
             try
@@ -68,6 +71,17 @@ namespace Parser.Tests
             finally
             {
                 GlobalConfiguration.Instance.Fallback = "";
+            }
+
+            ParserBase.Online = true;
+            try
+            {
+                VideoParseResult result = Sites.Parse<VideoParseResult>("https://www.youtube.com/watch?v=truncated01");
+                Assert.EndsWith("itag=137&sig=IHGFEDCBA", result.VideoLinks[0].Url[0]);
+            }
+            finally
+            {
+                ParserBase.Online = false;
             }
         }
 

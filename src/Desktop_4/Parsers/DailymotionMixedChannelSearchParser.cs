@@ -81,6 +81,10 @@ namespace Parser.Parsers
         {
             var title = HttpUtility.UrlDecode(FindStringBetween(parseConfig.Url, "/search/", "/"));
             var allVideos = ParseVideos(parseConfig.PageContent);
+            if (allVideos.Count == 0)
+            {
+                return EmptyParseResult();
+            }
 
             return new PlaylistParserResult(allVideos, title, GetSource(), allVideos[0].Image, AuthenticationManager.AuthenticationNeededReason.NONE, parseConfig.Url, true, "", false);
         }

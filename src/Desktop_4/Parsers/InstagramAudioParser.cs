@@ -145,10 +145,13 @@ namespace Parser.Parsers
                 throw;
             }
 
-            Stream resStream = resp.GetResponseStream();
-            var enc = GetEncoding();
-            var queryResult = new StreamReader(resStream, enc).ReadToEnd();
-            resp.Close();
+            string queryResult;
+            using (resp)
+            {
+                Stream resStream = resp.GetResponseStream();
+                var enc = GetEncoding();
+                queryResult = new StreamReader(resStream, enc).ReadToEnd();
+            }
 
             var result = JsonConvert.DeserializeObject(queryResult) as JObject;
             var audioLink = getAudioLink(result);

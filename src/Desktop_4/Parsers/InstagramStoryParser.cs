@@ -93,7 +93,7 @@ namespace Parser.Parsers
 
                 queryResult = RetrieveContinuation(apiUrl, csrf_token, rhx_gis, variables);
             }
-            if (queryResult == null && m_Authenticator.LoggedInState == LoginStatus.LoggedIn)
+            if (queryResult == null)
             {
                 return new PlaylistParserResult(null, "", GetSource(), "", AuthenticationNeededReason.INSTAGRAM_LOGIN, "", true, "", false);
             }

@@ -112,7 +112,7 @@ namespace Parser.Parsers.YouTubeParser
                             {
                                 //Some time there is no word "funcation"
                                 functionName = functionName.Replace("$", "\\$");
-                                const string myPattern = "[^A-Ba-z]" + "{0}" + "=function\\([^\\{{]*" + "\\{{(?<lines>[^\\}}]*\\.join[^\\}}]*)\\}}";
+                                const string myPattern = "[^A-Za-z]" + "{0}" + "=function\\([^\\{{]*" + "\\{{(?<lines>[^\\}}]*\\.join[^\\}}]*)\\}}";
                                 string patternFull = string.Format(myPattern, functionName);
                                 myMatch = Regex.Match(urlResponse, patternFull);
                                 code = myMatch.Groups["lines"].Value;
@@ -143,7 +143,7 @@ namespace Parser.Parsers.YouTubeParser
                             }
 
                             //Cached it if it as not cached and we are online
-                            if (ParserBase.Online && !File.Exists(fileName))
+                            if (ParserBase.Online && !File.Exists(fileName) && s_VevoJsFunctions.ContainsKey(urlIndex))
                             {
                                 StreamWriter cacheFile = new StreamWriter(fileName);
                                 foreach (string line in s_VevoJsFunctions[urlIndex])
@@ -207,7 +207,7 @@ namespace Parser.Parsers.YouTubeParser
                     }
 
                     string[] funcParts = urlText.Split(new[] { functionCall + ":function" }, StringSplitOptions.RemoveEmptyEntries);
-                    if (funcParts.Length == 0)
+                    if (funcParts.Length < 2)
                     {
                         funcParts = urlText.Split(new[] { "function " + functionCall + "(" }, StringSplitOptions.RemoveEmptyEntries);
                     }
@@ -258,7 +258,7 @@ namespace Parser.Parsers.YouTubeParser
                 return item;
             }
 
-            return orgFunctionList[0];
+            return orgFunctionList.Count > 0 ? orgFunctionList[0] : "";
         }
 
 

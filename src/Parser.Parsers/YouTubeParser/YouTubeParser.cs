@@ -90,6 +90,10 @@ namespace Parser.Parsers.YouTubeParser
         protected override ParseResult ParserContent(ParseConfig parseConfig)
         {
             JObject player = ReadJsonAfter(parseConfig.PageContent, "ytInitialPlayerResponse");
+            if (player == null)
+            {
+                return EmptyParseResult();
+            }
             JToken details = player["videoDetails"];
             List<VideoLink> links = new List<VideoLink>();
             foreach (string streams in new[] { "formats", "adaptiveFormats" })

@@ -20,7 +20,7 @@ namespace Parser.Parsers
             List<VideoLink> v = new List<VideoLink>();
             v.Add(new VideoLink("file:" + parseConfig.Url, new FormatInfo(parseConfig.Url.Substring(parseConfig.Url.LastIndexOf('.') + 1).ToLower(), 480, 256)));
             string title = parseConfig.Url.Substring(parseConfig.Url.LastIndexOf('\\') + 1);
-            title = title.Substring(0, title.LastIndexOf('.'));
+            title = title.LastIndexOf('.') < 0 ? title : title.Substring(0, title.LastIndexOf('.'));
             return new VideoParseResult(null, v, null, GetSource(), title, 0, "", "", AuthenticationNeededReason.None, parseConfig.Url);
         }
 

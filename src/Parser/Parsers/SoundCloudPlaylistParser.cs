@@ -66,7 +66,7 @@ namespace Parser.Parsers
     protected override ParseResult ParserContent(ParseConfig parseConfig)
     {
       var title = FixTitle(HttpUtility.HtmlDecode(FindStringBetween(parseConfig.PageContent, "<title>", "</title>")));
-      var userName = parseConfig.Url.Split('/').Last();
+      var userName = Regex.Escape(FindStringBetween(parseConfig.Url, "soundcloud.com/", "/"));
       var userImage = UserImage(parseConfig.PageContent);
 
       List<PlaylistVideo> playListVideos = PlaylistFromJsonResult(parseConfig.PageContent);

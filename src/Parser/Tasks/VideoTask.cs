@@ -250,7 +250,7 @@ namespace Parser.Tasks
             if(m_Config.Format == "wmv")
                 forcedParams += " -qscale 0";
             if(m_Config.Format == "avi")
-                forcedParams = " -c copy -vbsf h264_mp4toannexb -vtag H264";
+                forcedParams += " -c copy -vbsf h264_mp4toannexb -vtag H264";
             else if(m_Config.Format == "mkv")
                 forcedParams += " -f matroska -vcodec copy -acodec copy";
             else if(originalFormat == "mp4" && m_Config.Format == "mp4" && ParseResult.Source == "YouKu")
