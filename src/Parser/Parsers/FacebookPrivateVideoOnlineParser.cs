@@ -55,8 +55,8 @@ namespace Parser.Parsers
             {
                 int closeBrace = part.IndexOf(')');
                 string link = part.Substring(closeBrace + 1);
-                int bitRate = int.Parse(part.Substring(0, closeBrace));
-                theLinks.Add(new VideoLink(link, new FormatInfo(extension, bitRate, 128, false, false)));
+                int height = int.Parse(part.Substring(0, closeBrace));
+                theLinks.Add(new VideoLink(link, new FormatInfo(extension, height, 128, false, false)));
             }
 
             string videoTitle;

@@ -27,12 +27,7 @@ namespace Parser.Parsers
 
         public override string GetId(string Url)
         {
-            string savedId = "";
-            if (string.IsNullOrEmpty(savedId))
-            {
-                savedId = FindStringBetween(Url, "/reels/audio/", "/");
-            }
-            return savedId;
+            return FindStringBetween(Url, "/reels/audio/", "/");
         }
 
         public override ParserId GetParserId() => ParserId.Instagram;
@@ -121,7 +116,7 @@ namespace Parser.Parsers
             req.Method = "POST";
             req.Timeout = 5000;
             req.ContentType = "application/x-www-form-urlencoded";
-            req.CookieContainer = (CookieContainer)this.m_Authenticator.GetCookieContainer();
+            req.CookieContainer = this.m_Authenticator.GetCookieContainer();
             req.Headers.Set("X-CSRFToken", csrf_token);
             req.Headers.Set("X-IG-App-ID", "YOUR_INSTAGRAM_APP_ID");
 
@@ -197,15 +192,15 @@ namespace Parser.Parsers
 
         private static string getAuthor(JObject result)
         {
-            var title = (((result["metadata"] as JObject)?["music_info"] as JObject)?["music_asset_info"] as JObject)?["display_artist"];
-            if (title != null)
+            var author = (((result["metadata"] as JObject)?["music_info"] as JObject)?["music_asset_info"] as JObject)?["display_artist"];
+            if (author != null)
             {
-                return title.ToString();
+                return author.ToString();
             }
-            title = (((result["metadata"] as JObject)?["original_sound_info"] as JObject)?["ig_artist"] as JObject)?["full_name"];
-            if (title != null)
+            author = (((result["metadata"] as JObject)?["original_sound_info"] as JObject)?["ig_artist"] as JObject)?["full_name"];
+            if (author != null)
             {
-                return title.ToString();
+                return author.ToString();
             }
             return "";
         }

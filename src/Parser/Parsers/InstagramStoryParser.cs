@@ -79,7 +79,7 @@ namespace Parser.Parsers
         protected override ParseResult ParserContent(ParseConfig parseConfig)
         {
 
-            var variables = getGalleryDict(parseConfig);
+            var variables = getQueryVariables(parseConfig);
 
             string queryResult = null;
             string csrf_token;
@@ -107,13 +107,13 @@ namespace Parser.Parsers
             
             var allVideos = new List<PlaylistVideo>();
             var strVideos = "";
-            var title1 = result["data"]["reels_media"][0]["owner"]["username"].ToString();
-            var title2 = title1 + "s story";
+            var userName = result["data"]["reels_media"][0]["owner"]["username"].ToString();
+            var storyTitle = userName + "s story";
             var image = "";
 
             foreach (var item in allItems)
             {
-                var title = title2;
+                var title = storyTitle;
 
                 
                 var isVideoToken = item["is_video"] as JValue;
@@ -157,16 +157,16 @@ namespace Parser.Parsers
             }
             if (strVideos != "")
             {
-                var title = title2 + " (photos)";
+                var title = storyTitle + " (photos)";
                 strVideos = title + strVideos;
                 allVideos.Insert(0, new PlaylistVideo(title, strVideos, "", "", ""));
             }
 
-            return new PlaylistParserResult(allVideos, title2, GetSource(), image, AuthenticationNeededReason.NONE, parseConfig.Url, true, title1, false);
+            return new PlaylistParserResult(allVideos, storyTitle, GetSource(), image, AuthenticationNeededReason.NONE, parseConfig.Url, true, userName, false);
 
         }
 
-        private string getGalleryDict(ParseConfig parseConfig)
+        private string getQueryVariables(ParseConfig parseConfig)
         {
             string highlightId = getHighlightId(parseConfig.PageContent);
             string variablesRaw;
@@ -199,15 +199,15 @@ namespace Parser.Parsers
 
         private string getDisplayUrl(JArray displayResources)
         {
-            int maxImage = 0;
+            int maxHeight = 0;
             var displayUrl = "";
             foreach (JToken image in displayResources)
             {
-                int Y = int.Parse(image["config_height"].ToString());
-                if (Y > maxImage)
+                int height = int.Parse(image["config_height"].ToString());
+                if (height > maxHeight)
                 {
                     displayUrl = image["src"].ToString();
-                    maxImage = Y;
+                    maxHeight = height;
                 }
             }
             return displayUrl;
@@ -215,8 +215,8 @@ namespace Parser.Parsers
 
         protected string RetrieveContinuation(string url, string csrf_token, string rhx_gis, string variables)
         {
-            var gisDict = rhx_gis + ":" + variables;
-            var x_gis = GlobalConfiguration.MD5(gisDict);
+            var gisInput = rhx_gis + ":" + variables;
+            var x_gis = GlobalConfiguration.MD5(gisInput);
 
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
 
