@@ -59,14 +59,14 @@ namespace Parser.Parsers.YouTubeParser
                     else
                     {
 
-                        var url = (HttpWebRequest)WebRequest.Create(urlIndex);
+                        var request = (HttpWebRequest)WebRequest.Create(urlIndex);
 
                         if (!Utils.IsNewerVersion(ConfigurationManager.Instance.Version, GlobalConfiguration.Instance.Fallback))
                         {
                             String urlResponse;
                             try
                             {
-                                urlResponse = parser.GetResponse(url);
+                                urlResponse = parser.GetResponse(request);
                             }
                             catch (WebException)
                             {
@@ -95,12 +95,12 @@ namespace Parser.Parsers.YouTubeParser
                             {
                                 //Gonna try to find it ourselves
                                 MatchCollection matchedOtherCode = Regex.Matches(urlResponse, "[^a-zA-Z0-9](?<funcName>[a-zA-Z0-9\\$]+)=function\\(a\\)\\{(?<functionBody>[^\\}]*return a\\.join\\(\"\"\\))\\}");
-                                foreach (Match myMatch1 in matchedOtherCode)
+                                foreach (Match candidate in matchedOtherCode)
                                 {
-                                    if (!myMatch1.Groups["functionBody"].Value.Contains("push") && Regex.Match(myMatch1.Groups["functionBody"].Value, ".*\\d.*").Success)
+                                    if (!candidate.Groups["functionBody"].Value.Contains("push") && Regex.Match(candidate.Groups["functionBody"].Value, ".*\\d.*").Success)
                                     {
                                         //Found it
-                                        functionName = myMatch1.Groups["funcName"].Value;
+                                        functionName = candidate.Groups["funcName"].Value;
                                         break;
                                     }
                                 }
@@ -156,12 +156,12 @@ namespace Parser.Parsers.YouTubeParser
                         //If the code has not been added try the fallback from logic.
                         if (!s_VevoJsFunctions.ContainsKey(urlIndex))
                         {
-                            url = (HttpWebRequest)WebRequest.Create("https://logic.fallback-host.example/vevo-fallback.htm");
+                            request = (HttpWebRequest)WebRequest.Create("https://logic.fallback-host.example/vevo-fallback.htm");
 
                             String urlResponse;
                             try
                             {
-                                urlResponse = parser.GetResponse(url);
+                                urlResponse = parser.GetResponse(request);
                             }
                             catch (WebException)
                             {
@@ -185,25 +185,25 @@ namespace Parser.Parsers.YouTubeParser
             for (int i = 0; i < lines.Length; i++)
             {
                 if (lines[i].Contains("split") || lines[i].Contains("join")) continue;
-                string[] parts2 = lines[i].Split('=');
-                string[] parts3 = parts2[parts2.Length - 1].Split('(');
+                string[] assignmentParts = lines[i].Split('=');
+                string[] callParts = assignmentParts[assignmentParts.Length - 1].Split('(');
 
-                //We should now have the method call in parts3[0] and parameter in parts3[1]. 
-                if (parts3.Length > 1)
+                //We should now have the method call in callParts[0] and parameter in callParts[1]. 
+                if (callParts.Length > 1)
                 {
                     string functionCall = "";
-                    Match mych;
+                    Match match;
                     //Get the function filter
 
-                    mych = Regex.Match(parts3[0], "\\[(?<funcName>\"[^\"]*\")\\]");
-                    if (mych.Success)
+                    match = Regex.Match(callParts[0], "\\[(?<funcName>\"[^\"]*\")\\]");
+                    if (match.Success)
                     {
 
-                        functionCall = mych.Groups["funcName"].Value;
+                        functionCall = match.Groups["funcName"].Value;
                     }
                     else
                     {
-                        functionCall = parts3[0].Split('.').Last();
+                        functionCall = callParts[0].Split('.').Last();
                     }
 
                     string[] funcParts = urlText.Split(new[] { functionCall + ":function" }, StringSplitOptions.RemoveEmptyEntries);
@@ -226,7 +226,7 @@ namespace Parser.Parsers.YouTubeParser
 
                         string foundFunc = getRightMethodName(functions);
 
-                        lines[i] = setVevoMethodToFunc(foundFunc, parts3[1], lines[i]);
+                        lines[i] = setVevoMethodToFunc(foundFunc, callParts[1], lines[i]);
                     }
                 }
             }
