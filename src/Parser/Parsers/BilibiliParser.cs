@@ -57,10 +57,9 @@ namespace Parser.Parsers
             List<string> urls = new List<string>();
             urls.Add(jObject["base_url"].ToString());
             urls.Add(jObject["baseUrl"].ToString());
-            foreach(JToken jud in jObject["backup_url"])
+            foreach(JToken backupUrl in jObject["backup_url"])
             {
-                string tmp1 = (string)jud;
-                urls.Add(tmp1);
+                urls.Add((string)backupUrl);
             }
             foreach(string url in urls)
             {
@@ -77,17 +76,17 @@ namespace Parser.Parsers
             string title = FixTitle(DefaultParser.FindTitle(parseConfig.PageContent));
             int duration = 0;
             string thumbnail = "";
-            Match m2 = Regex.Match(parseConfig.PageContent, "<meta[^>]*property=\"og:image\"[^>]*content=\"(?<image>[^\"]*)\"");
-            if (m2.Success)
+            Match imageMatch = Regex.Match(parseConfig.PageContent, "<meta[^>]*property=\"og:image\"[^>]*content=\"(?<image>[^\"]*)\"");
+            if (imageMatch.Success)
             {
-                thumbnail = System.Net.WebUtility.HtmlDecode(m2.Groups["image"].Value);
+                thumbnail = System.Net.WebUtility.HtmlDecode(imageMatch.Groups["image"].Value);
             }
             if(parseConfig.Url.Contains("bilibili.com/bangumi/play/"))
             {
-                Match m3 = Regex.Match(parseConfig.PageContent, "__INITIAL_STATE__=(?<json>.*);\\(function");
-                if(m3.Success)
+                Match stateMatch = Regex.Match(parseConfig.PageContent, "__INITIAL_STATE__=(?<json>.*);\\(function");
+                if(stateMatch.Success)
                 {
-                    JObject obj = JsonConvert.DeserializeObject(m3.Groups["json"].Value) as JObject;
+                    JObject obj = JsonConvert.DeserializeObject(stateMatch.Groups["json"].Value) as JObject;
                     string epId = obj["epInfo"]["id"].ToString();
                     string avid = obj["epInfo"]["aid"].ToString();
                     string cid = obj["epInfo"]["cid"].ToString();
@@ -119,16 +118,16 @@ namespace Parser.Parsers
             }
             else
             {
-                Match m = Regex.Match(parseConfig.PageContent, "cid=(?<cid>\\d+)[^\\d]+");
-                if (m.Success)
+                Match cidMatch = Regex.Match(parseConfig.PageContent, "cid=(?<cid>\\d+)[^\\d]+");
+                if (cidMatch.Success)
                 {
-                    string cid = m.Groups["cid"].Value;
-                    VideoLink v1 = Parse(cid, "flv", 1080, "qn=80&quality=80&type=", parseConfig.Url, out duration);
-                    VideoLink v2 = Parse(cid, "mp4", 360, "quality=2&type=mp4", parseConfig.Url, out duration);
-                    List<VideoLink> v = new List<VideoLink>();
-                    v.Add(v1);
-                    v.Add(v2);
-                    return new VideoParseResult(null, v, null, GetSource(), title, duration, thumbnail, "", AuthenticationNeededReason.None, parseConfig.Url);
+                    string cid = cidMatch.Groups["cid"].Value;
+                    VideoLink flvLink = Parse(cid, "flv", 1080, "qn=80&quality=80&type=", parseConfig.Url, out duration);
+                    VideoLink mp4Link = Parse(cid, "mp4", 360, "quality=2&type=mp4", parseConfig.Url, out duration);
+                    List<VideoLink> links = new List<VideoLink>();
+                    links.Add(flvLink);
+                    links.Add(mp4Link);
+                    return new VideoParseResult(null, links, null, GetSource(), title, duration, thumbnail, "", AuthenticationNeededReason.None, parseConfig.Url);
                 }
             }
             return EmptyParseResult();

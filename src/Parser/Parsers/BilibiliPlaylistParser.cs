@@ -58,16 +58,16 @@ namespace Parser.Parsers
         {
             string title = FixTitle(DefaultParser.FindTitle(parseConfig.PageContent));
             string thumbnail = "";
-            Match m2 = Regex.Match(parseConfig.PageContent, "<meta[^>]*property=\"og:image\"[^>]*content=\"(?<image>[^\"]*)\"");
-            if (m2.Success)
+            Match imageMatch = Regex.Match(parseConfig.PageContent, "<meta[^>]*property=\"og:image\"[^>]*content=\"(?<image>[^\"]*)\"");
+            if (imageMatch.Success)
             {
-                thumbnail = System.Net.WebUtility.HtmlDecode(m2.Groups["image"].Value);
+                thumbnail = System.Net.WebUtility.HtmlDecode(imageMatch.Groups["image"].Value);
             }
             List<PlaylistVideo> videos = new List<PlaylistVideo>();
-            Match m3 = Regex.Match(parseConfig.PageContent, "__INITIAL_STATE__=(?<json>.*);\\(function");
-            if (m3.Success)
+            Match stateMatch = Regex.Match(parseConfig.PageContent, "__INITIAL_STATE__=(?<json>.*);\\(function");
+            if (stateMatch.Success)
             {
-                JObject obj = JsonConvert.DeserializeObject(m3.Groups["json"].Value) as JObject;
+                JObject obj = JsonConvert.DeserializeObject(stateMatch.Groups["json"].Value) as JObject;
                 foreach(JObject ep in obj["epList"])
                 {
                     string cover = ep["cover"].ToString();

@@ -11,9 +11,9 @@ namespace Parser.Parsers
 {
     public class BreakParser : ParserBase
     {
-        YouTubeParser.YouTubeParser YouTubeParser;
+        YouTubeParser.YouTubeParser m_YouTubeParser;
 
-        public BreakParser(YouTubeParser.YouTubeParser YouTubeParser, AuthenticatorBase authenticator):base(authenticator) { this.YouTubeParser = YouTubeParser; }
+        public BreakParser(YouTubeParser.YouTubeParser youTubeParser, AuthenticatorBase authenticator):base(authenticator) { m_YouTubeParser = youTubeParser; }
 
         public override bool IsUrlSupported(String Url)
         {
@@ -52,7 +52,7 @@ namespace Parser.Parsers
                 Match m = Regex.Match(parseConfig.PageContent, "<iframe[^>]*src=\"https://www.youtube.com/embed/(?<id>[^\"\\?]*)(\"|\\?)");
                 if(m.Success)
                 {
-                    return YouTubeParser.ParseUrl(new ParseConfig("https://www.youtube.com/watch?v=" + m.Groups["id"].Value, parseConfig.Config, parseConfig.Depth + 1));
+                    return m_YouTubeParser.ParseUrl(new ParseConfig("https://www.youtube.com/watch?v=" + m.Groups["id"].Value, parseConfig.Config, parseConfig.Depth + 1));
                 }
                 return EmptyParseResult();
             }

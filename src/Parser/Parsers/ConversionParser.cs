@@ -17,11 +17,11 @@ namespace Parser.Parsers
 
         protected override ParseResult ParserContent(ParseConfig parseConfig)
         {
-            List<VideoLink> v = new List<VideoLink>();
-            v.Add(new VideoLink("file:" + parseConfig.Url, new FormatInfo(parseConfig.Url.Substring(parseConfig.Url.LastIndexOf('.') + 1).ToLower(), 480, 256)));
+            List<VideoLink> links = new List<VideoLink>();
+            links.Add(new VideoLink("file:" + parseConfig.Url, new FormatInfo(parseConfig.Url.Substring(parseConfig.Url.LastIndexOf('.') + 1).ToLower(), 480, 256)));
             string title = parseConfig.Url.Substring(parseConfig.Url.LastIndexOf('\\') + 1);
             title = title.LastIndexOf('.') < 0 ? title : title.Substring(0, title.LastIndexOf('.'));
-            return new VideoParseResult(null, v, null, GetSource(), title, 0, "", "", AuthenticationNeededReason.None, parseConfig.Url);
+            return new VideoParseResult(null, links, null, GetSource(), title, 0, "", "", AuthenticationNeededReason.None, parseConfig.Url);
         }
 
         public override bool IsUrlSupported(String Url)

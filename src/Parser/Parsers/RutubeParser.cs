@@ -20,8 +20,7 @@ namespace Parser.Parsers
 
     public override string GetId(string url)
     {
-      var slash = GetIdSlash(url);
-      return "rutube" + slash;
+      return "rutube" + GetIdSlash(url);
     }
 
     public override ParserId GetParserId()
@@ -47,7 +46,7 @@ namespace Parser.Parsers
 
     protected override ParseResult ParserContent(ParseConfig parseConfig)
     {
-      var slash = "";
+      var id = "";
       Match match;
       if (parseConfig.Url.ToLower().Contains("rutube.ru/play/embed/"))
       {
@@ -56,7 +55,7 @@ namespace Parser.Parsers
         if (match.Success)
         {
           parseConfig.PageContent = RetrieveURL(match.Groups["link"].Value, 0);
-          slash = GetIdSlash(match.Groups["link"].Value);
+          id = GetIdSlash(match.Groups["link"].Value);
         }
         else
         {
@@ -65,10 +64,10 @@ namespace Parser.Parsers
       }
       else
       {
-        slash = GetIdSlash(parseConfig.Url);
+        id = GetIdSlash(parseConfig.Url);
       }
 
-      match = Regex.Match(RetrieveURL("http://rutube.ru/api/play/options/" + slash + "/?format=json", 0),
+      match = Regex.Match(RetrieveURL("http://rutube.ru/api/play/options/" + id + "/?format=json", 0),
         "\"m3u8\"\\s*:\\s*\"(?<url>[^\"]*)\"");
 
       var jsonUrl = match.Groups["url"].Value;
@@ -79,11 +78,11 @@ namespace Parser.Parsers
       foreach (Match urlMatch in urlMatches)
       {
         var url = urlMatch.Groups["link"].Value;
-        var str = RetrieveURL(url, 0);
+        var playlist = RetrieveURL(url, 0);
         
         var urlMain = url.Substring(0, url.LastIndexOf("/") + 1);
 
-        var matches = Regex.Matches(str, @"(\n|\r|\r\n)(?<link>[^\s]*\.ts)(\n|\r|\r\n)");
+        var matches = Regex.Matches(playlist, @"(\n|\r|\r\n)(?<link>[^\s]*\.ts)(\n|\r|\r\n)");
         var videoUrls = new List<string>();
         foreach (Match m in matches)
         {

@@ -48,8 +48,7 @@ namespace Parser.Parsers
 
     public override string FixTitle(string title)
     {
-      var title2 = title.Split(new[] {"|"}, StringSplitOptions.RemoveEmptyEntries)[0].Trim();
-      return title2;
+      return title.Split(new[] {"|"}, StringSplitOptions.RemoveEmptyEntries)[0].Trim();
     }
 
     protected override void AddSourceSpecificHeaders(HttpWebRequest req)
@@ -133,8 +132,8 @@ namespace Parser.Parsers
             foreach (JObject jo in urls)
             {
               var tempUrl = jo["url"].ToString();
-              var url = JsonConvert.DeserializeObject(RetrieveURL(tempUrl + "?client_id=" + GetConsumerKey(), 0)) as JObject;
-              var link = url["url"].ToString();
+              var stream = JsonConvert.DeserializeObject(RetrieveURL(tempUrl + "?client_id=" + GetConsumerKey(), 0)) as JObject;
+              var link = stream["url"].ToString();
               if (link.Contains(".m3u8"))
               {
                 var m3Url = RetrieveURL(link, 0);
@@ -144,7 +143,7 @@ namespace Parser.Parsers
               }
               else
               {
-                links.Add(new VideoLink(url["url"].ToString(), new FormatInfo("mp3", 0, 128, false, false)));
+                links.Add(new VideoLink(stream["url"].ToString(), new FormatInfo("mp3", 0, 128, false, false)));
               }
             }
           }

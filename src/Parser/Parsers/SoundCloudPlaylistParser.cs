@@ -91,7 +91,7 @@ namespace Parser.Parsers
       if (idMatch.Success)
       {
         var json = JsonConvert.DeserializeObject(RetrieveURL("https://api-v2.soundcloud.com/stream/users/" + idMatch.Groups["userId"].Value + "?client_id=" + SoundCloudParser.GetConsumerKey() +"&limit=10000&offset=0&linked_partitioning=1&app_version=1501758712", 0)) as JContainer;
-        foreach (var item in (JToken)json["collection"])
+        foreach (var item in json["collection"])
         {
           if (item["track"] != null && item["track"]["permalink_url"] != null)
           {
