@@ -8,9 +8,9 @@ namespace Parser.Tasks.Config
         private Configuration.AudioQuality m_AudioQuality;
         public Configuration.AudioQuality AudioQuality { get { return m_AudioQuality; } }
 
-        public AudioTaskConfig(String dir, String format, Configuration.AudioQuality videoQuality, String prefix="") : base(dir, format, prefix)
+        public AudioTaskConfig(String dir, String format, Configuration.AudioQuality audioQuality, String prefix="") : base(dir, format, prefix)
         {
-            m_AudioQuality = videoQuality;
+            m_AudioQuality = audioQuality;
         }
         
         public AudioTaskConfig(XmlElement xmlElement)
